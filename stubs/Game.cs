@@ -88,7 +88,6 @@ public class ItemDrop : MonoBehaviour
 
         public class SharedData
         {
-            public string m_name = "";
             public ItemType m_itemType;
             public Sprite[] m_icons = new Sprite[0];
             public PieceTable m_buildPieces;

@@ -34,7 +34,6 @@ public static class World
     {
         var go = Prefab(name, typeof(ItemDrop));
         var data = go.GetComponent<ItemDrop>().m_itemData;
-        data.m_shared.m_name = "$item_" + name.ToLowerInvariant();
         data.m_shared.m_itemType = type;
         data.m_shared.m_icons = new[] { new Sprite() };   // blank placeholder art
         data.m_dropPrefab = go;
@@ -65,7 +64,6 @@ public static class World
         Model<Renderer>(Child(shield, "attach", Vector3.zero), Vector3.zero, new Vector3(0.6f, 0.6f, 0.1f));
 
         var stand = Prefab("itemstandh", typeof(ZNetView), typeof(Piece), typeof(ItemStand), typeof(Collider));
-        stand.GetComponent<Piece>().m_name = "$piece_itemstand";
         stand.GetComponent<ItemStand>().m_name = "$piece_itemstand";
         stand.GetComponent<ItemStand>().m_attachOther = Child(stand, "attach", new Vector3(0f, 0.2f, 0f)).transform;
         Model<Renderer>(stand, new Vector3(0f, 0.1f, 0f), new Vector3(0.5f, 0.2f, 0.5f));

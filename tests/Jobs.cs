@@ -2,7 +2,6 @@
 // them, then the rules they rest on. One world for the whole run, as in the game.
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using BepInEx.Bootstrap;
 using TrophyPedestal;
