@@ -101,11 +101,12 @@ public class ItemStand : MonoBehaviour
     public Transform m_attachOther;
 
     ZDO Zdo => GetComponent<ZNetView>().GetZDO();
+    string Item => Zdo.GetString(ZDOVars.s_item, "");
 
     // Stores the item's prefab name; the stand takes anything.
     public bool UseItem(Humanoid user, ItemDrop.ItemData item)
     {
-        if (Zdo.GetString(ZDOVars.s_item, "") != "") return false;
+        if (Item != "") return false;
         Zdo.Set(ZDOVars.s_item, item.m_dropPrefab.name);
         return true;
     }
@@ -113,7 +114,7 @@ public class ItemStand : MonoBehaviour
     // Takes the item off.
     public bool Interact(Humanoid user, bool hold, bool alt)
     {
-        if (Zdo.GetString(ZDOVars.s_item, "") == "") return false;
+        if (Item == "") return false;
         Zdo.Set(ZDOVars.s_item, "");
         return true;
     }
@@ -121,8 +122,7 @@ public class ItemStand : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetHoverText()
     {
-        string item = Zdo.GetString(ZDOVars.s_item, "");
-        return Localization.instance.Localize(m_name) + (item == "" ? "\n[E] Hang an item" : "\n[E] Take " + item);
+        return Localization.instance.Localize(m_name) + (Item == "" ? "\n[E] Hang an item" : "\n[E] Take " + Item);
     }
 }
 
