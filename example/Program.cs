@@ -79,10 +79,10 @@ public static class Host
         }
     }
 
-    static string Yaw(Quaternion q)
+    public static float Yaw(Quaternion q)
     {
         var f = q * new Vector3(0f, 0f, 1f);
-        return $"{(Math.Atan2(f.x, f.z) * 180.0 / Math.PI + 360.0) % 360.0:0}";
+        return (float)((Math.Atan2(f.x, f.z) * 180.0 / Math.PI + 360.0) % 360.0);
     }
 
     static string Rgba(Color c) => $"{c.r:0.00},{c.g:0.00},{c.b:0.00},{c.a:0.00}";
@@ -96,7 +96,7 @@ public static class Host
             if (go == null) continue;
             var stand = go.GetComponent<ItemStand>();
             string item = go.GetComponent<ZNetView>().GetZDO().GetString(ZDOVars.s_item, "");
-            s += $"{i} {go.name} creator {go.GetComponent<Piece>().GetCreator()} item {(item == "" ? "-" : item)} mount {Yaw(stand.m_attachOther.rotation)}\n";
+            s += $"{i} {go.name} creator {go.GetComponent<Piece>().GetCreator()} item {(item == "" ? "-" : item)} mount {Yaw(stand.m_attachOther.rotation):0}\n";
 
             var root = go.transform.Find("BrilaraHologram");
             if (root == null) { s += "  hologram none\n"; continue; }
@@ -106,7 +106,7 @@ public static class Host
             var animator = copy.GetComponentsInChildren<Animator>(true).FirstOrDefault();
             var gear = copy.GetComponentsInChildren<Transform>(true).Where(t => t.name == "attach(Clone)").Select(t => t.parent.name);
             var glow = go.transform.Find("BrilaraHologramGlow");
-            s += $"  hologram {copy.name} scale {root.localScale.x:0.000} height {root.localPosition.y:0.00} yaw {Yaw(root.localRotation)}"
+            s += $"  hologram {copy.name} scale {root.localScale.x:0.000} height {root.localPosition.y:0.00} yaw {Yaw(root.localRotation):0}"
                + $" renderers {renderers.Length} left {left} color {Rgba(renderers[0].sharedMaterials[0].color)}"
                + $" animator {(animator != null ? animator.speed.ToString("0.0") : "-")} gear {string.Join(",", gear.DefaultIfEmpty("-"))}"
                + $" glow {(glow != null ? Rgba(glow.GetComponent<Light>().color) : "none")}\n";

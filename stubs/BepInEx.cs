@@ -77,7 +77,6 @@ namespace BepInEx.Logging
     {
         readonly string _name;
         public ManualLogSource(string name) { _name = name; }
-        public void LogInfo(object data) => Console.WriteLine($"[Info   :{_name}] {data}");
         public void LogWarning(object data) => Console.WriteLine($"[Warning:{_name}] {data}");
     }
 }

@@ -8,8 +8,7 @@ public static class World
 
     static GameObject Prefab(string name, params System.Type[] components)
     {
-        var go = new GameObject(name);
-        go.transform.SetParent(_prefabs.transform, false);
+        var go = Child(_prefabs, name, Vector3.zero);
         foreach (var t in components) go.AddComponent(t);
         return go;
     }

@@ -27,7 +27,7 @@ public class Jobs : IDisposable
     static Pedestal Ped(int n) => Host.Pieces[n].GetComponent<Pedestal>();
     static Transform Holo(int n) => Host.Pieces[n].transform.Find("BrilaraHologram");
     static Material Mat(int n) => Holo(n).gameObject.GetComponentsInChildren<Renderer>()[0].sharedMaterials[0];
-    static float Yaw(Quaternion q) { var f = q * new Vector3(0f, 0f, 1f); return (float)((Math.Atan2(f.x, f.z) * 180.0 / Math.PI + 360.0) % 360.0); }
+    static Light Glow(int n) => Host.Pieces[n].transform.Find("BrilaraHologramGlow")?.GetComponent<Light>();
 
     [Fact]
     public void Load_FindsThePluginPatchesAndThePedestalCanBeBuilt()
@@ -53,13 +53,13 @@ public class Jobs : IDisposable
         Assert.True(Mat(0).color.a < 1f);
         Assert.InRange(Holo(0).localPosition.y, PedestalPiece.TrophyY + Plugin.HoverHeight.Value - 0.041f, PedestalPiece.TrophyY + Plugin.HoverHeight.Value + 0.041f);
 
-        float yaw = Yaw(Holo(0).localRotation);
+        float yaw = Host.Yaw(Holo(0).localRotation);
         Run("wait 0.5");
-        Assert.Equal((yaw + Plugin.SpinSpeed.Value * 0.5f) % 360f, Yaw(Holo(0).localRotation), 1);
+        Assert.Equal((yaw + Plugin.SpinSpeed.Value * 0.5f) % 360f, Host.Yaw(Holo(0).localRotation), 1);
 
         Run("take 0", "wait 0.5");
         Assert.Null(Holo(0));
-        Assert.Null(Host.Pieces[0].transform.Find("BrilaraHologramGlow"));
+        Assert.Null(Glow(0));
     }
 
     [Fact]
@@ -86,12 +86,12 @@ public class Jobs : IDisposable
     public void Colour_CyclesTheTenColoursAndTheGlowFollows()
     {
         Run("build BrilaraPedestal 0 0", "hang 0 TrophyBoar", "hover 0", "key Backslash", "wait 0.5");
-        Assert.Equal(new Color(0.25f, 0.50f, 1.00f), Holo(0).parent.Find("BrilaraHologramGlow").GetComponent<Light>().color);
+        Assert.Equal(new Color(0.25f, 0.50f, 1.00f), Glow(0).color);
         for (int i = 0; i < 9; i++) Run("key Backslash");
         Run("wait 0.5");
         Assert.Equal(0, Ped(0).ColorIndex);
         var d = Plugin.DefaultColor.Value;
-        Assert.Equal(new Color(d.r, d.g, d.b, 1f), Host.Pieces[0].transform.Find("BrilaraHologramGlow").GetComponent<Light>().color);
+        Assert.Equal(new Color(d.r, d.g, d.b, 1f), Glow(0).color);
 
         // Pulse breathes the opacity between 0.64 and 1 of the colour's own.
         float a = Mat(0).color.a;
@@ -104,10 +104,10 @@ public class Jobs : IDisposable
     public void TrophyTurn_TurnsByTheStepBothWaysAndWraps()
     {
         Run("build BrilaraPedestal 0 0", "hang 0 TrophyBoar", "hover 0", "key RightBracket");
-        Assert.Equal(15f, Yaw(Host.Pieces[0].GetComponent<ItemStand>().m_attachOther.rotation), 2);
+        Assert.Equal(15f, Host.Yaw(Host.Pieces[0].GetComponent<ItemStand>().m_attachOther.rotation), 2);
         Run("key RightBracket shift", "key RightBracket shift");
         Assert.Equal(23, Ped(0).TrophyTurn);
-        Assert.Equal(345f, Yaw(Host.Pieces[0].GetComponent<ItemStand>().m_attachOther.rotation), 2);
+        Assert.Equal(345f, Host.Yaw(Host.Pieces[0].GetComponent<ItemStand>().m_attachOther.rotation), 2);
     }
 
     [Fact]
