@@ -52,14 +52,14 @@ namespace TrophyPedestal
 
         internal static Color ColorFor(int index)
         {
-            var a = Plugin.DefaultColor.Value;                 // the base colour the config lets you pick
+            var baseColor = Plugin.DefaultColor.Value;         // the base colour the config lets you pick
             // Wraps any int, negatives included, into the palette. For example, -1 becomes 9 and
             // 10 becomes 0.
             index = ((index % Palette.Length) + Palette.Length) % Palette.Length;
-            if (index == 0) return a;                          // the configured colour, untouched
+            if (index == 0) return baseColor;                  // the configured colour, untouched
 
             var c = Palette[index];
-            c.a = a.a;                                         // the base colour's opacity applies to every glow
+            c.a = baseColor.a;                                 // the base colour's opacity applies to every glow
             return c;
         }
 
