@@ -201,15 +201,15 @@ namespace TrophyPedestal
                 else b.Encapsulate(r.bounds);
             }
 
-            var fix = root.transform.position;
+            var rootPos = root.transform.position;
             // With no visible renderer, a 1 m cube resting on the root is used instead: nothing
             // shifts and LifeSize is 1×1×1.
-            if (!found) b = new Bounds(fix + Vector3.up * 0.5f, Vector3.one);
+            if (!found) b = new Bounds(rootPos + Vector3.up * 0.5f, Vector3.one);
 
             // Moves the bounds centre over the root in X/Z and the bounds bottom to the root's
             // height. For example, a centre 0.3 m to the right and a bottom 0.1 m low shift the
             // model by (-0.3, +0.1, 0).
-            model.transform.position -= new Vector3(b.center.x - fix.x, b.min.y - fix.y, b.center.z - fix.z);
+            model.transform.position -= new Vector3(b.center.x - rootPos.x, b.min.y - rootPos.y, b.center.z - rootPos.z);
             // The world-identity rotation was only needed for measuring. Update sets the spin from
             // here on.
             root.transform.localRotation = Quaternion.identity;
