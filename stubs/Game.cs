@@ -144,8 +144,8 @@ public class Skills
 
 public struct DamageTypes
 {
-    public float m_damage, m_slash;
-    public void Modify(float multiplier) { m_damage *= multiplier; m_slash *= multiplier; }
+    public float m_damage;
+    public void Modify(float multiplier) { m_damage *= multiplier; }
 }
 
 public class HitData
@@ -266,7 +266,7 @@ public class Localization
 public class MessageHud : MonoBehaviour
 {
     public static MessageHud instance;
-    public enum MessageType { TopLeft, Center }
+    public enum MessageType { TopLeft }
     void Awake() { instance = this; }
     public void ShowMessage(MessageType type, string text) => Console.WriteLine($"[{type}] {text}");
 }

@@ -335,8 +335,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Minus, Equals, LeftBracket, RightBracket, Backslash, Insert, Delete, Home, End, PageUp, PageDown,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, LeftShift, RightShift,
+        Minus, Equals, RightBracket, Backslash, LeftShift, RightShift,
     }
 
     public static class Input
