@@ -47,8 +47,9 @@ public class Jobs : IDisposable
     public void Hologram_ShowsAStrippedSeeThroughCreatureAboveTheTrophyUntilItIsTaken()
     {
         Run("build BrilaraPedestal 0 0", "hang 0 TrophyBoar", "wait 1");
-        Assert.Contains("hologram Boar scale 0.781", Run("show"));
-        Assert.Contains("renderers 1 left 0", Run("show"));
+        string show = Run("show");
+        Assert.Contains("hologram Boar scale 0.781", show);
+        Assert.Contains("renderers 1 left 0", show);
         Assert.Equal(3100, Mat(0).renderQueue);
         Assert.True(Mat(0).color.a < 1f);
         Assert.InRange(Holo(0).localPosition.y, PedestalPiece.TrophyY + Plugin.HoverHeight.Value - 0.041f, PedestalPiece.TrophyY + Plugin.HoverHeight.Value + 0.041f);
@@ -66,9 +67,10 @@ public class Jobs : IDisposable
     public void Gear_AHumanoidHoldsItsWeaponAndShield()
     {
         Run("build BrilaraPedestal 0 0", "hang 0 TrophySkeleton", "wait 1");
-        Assert.Contains("hologram Skeleton scale 0.541 height", Run("show"));
-        Assert.Contains("renderers 3 left 0", Run("show"));
-        Assert.Contains("gear Hand_R,Hand_L", Run("show"));
+        string show = Run("show");
+        Assert.Contains("hologram Skeleton scale 0.541 height", show);
+        Assert.Contains("renderers 3 left 0", show);
+        Assert.Contains("gear Hand_R,Hand_L", show);
     }
 
     [Fact]
